@@ -1,0 +1,16 @@
+namespace ExtLua.LuaUI.Shape
+{
+    /// <summary>
+    /// 图片
+    /// </summary>
+    class CLuaImage
+    {
+        /// <summary>
+        /// 拓展
+        /// </summary>
+        public CLuaImage()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace ExtLua.LuaUI.Shape
+{
+    /// <summary>
+    /// 文字
+    /// </summary>
+    class CLuaText
+    {
+        /// <summary>
+        /// 拓展
+        /// </summary>
+        public CLuaText()
+        {
+
+        }
+    }
+}
