@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Newtonsoft.Json;
+using PRISATROBase;
 using TorvaNor;
 using Newtonsoft.Json.Linq;
 using ScintillaNET;

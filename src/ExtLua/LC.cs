@@ -20,11 +20,6 @@ namespace ExtLua
             set { __mtbDebug = value; }
         }
         private TextBox __mtbDebug = null;
-        /// <summary>
-        /// Only set by the "Msg_Stop" message; scripts must poll fnIsStop to honour it, nothing
-        /// interrupts them.
-        /// </summary>
-        public  bool mbStop = false;
         private static object mLockAddChild = new object();
         /// <summary>
         /// Static, so temporary values are shared by every script and task in the process and are
