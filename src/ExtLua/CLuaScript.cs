@@ -91,7 +91,7 @@ namespace ExtLua
             {
                 // A running thread is left alone and still reports success; a suspended or
                 // finished one is aborted and replaced.
-                if (mThreadRun.ThreadState == ThreadState.Running)
+                if (fnGetState() == ELuaTaskState.Run)
                 {
                     return true;
                 }
@@ -111,7 +111,7 @@ namespace ExtLua
         {
             if (null != mThreadRun)
             {
-                if (mThreadRun.ThreadState == ThreadState.Running)
+                if (fnGetState() == ELuaTaskState.Run)
                 {
                     return true;
                 }
@@ -135,7 +135,7 @@ namespace ExtLua
         {
             if (null != mThreadRun)
             {
-                if (mThreadRun.ThreadState == ThreadState.Running)
+                if (fnGetState() == ELuaTaskState.Run)
                 {
                     // Thread.Suspend can freeze the thread while it holds a lock, such as the
                     // debug output lock.
@@ -150,7 +150,7 @@ namespace ExtLua
         {
             if (null != mThreadRun)
             {
-                if (mThreadRun.ThreadState==ThreadState.Suspended)
+                if (fnGetState() == ELuaTaskState.Pause)
                 {
                     mThreadRun.Resume();
                     return true;

@@ -122,10 +122,10 @@ namespace ExtLua
             {
                 if (item.Name == sName)
                 {
-                    item.fnCompileScript(sScript);
+                    return item.fnCompileScript(sScript);
                 }
             }
-            // The check result from the script is discarded; this always returns an empty string.
+            // An unknown script name gives an empty string.
             return "";
         }
     }

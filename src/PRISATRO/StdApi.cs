@@ -80,10 +80,8 @@ namespace PRISATRO
                     {
                         //清空扩展配置
 
-                        for (int i = 0; i < ExtLua.CFunGroupLua.Instance.mListFun.Count - 1; i++)
+                        for (int i = 0; i < ExtLua.CFunGroupLua.Instance.mListFun.Count; i++)
                         {
-                            // The loop runs to Count - 1, so the last entry of mListFun is never
-                            // cleared.
                             cfg.fnSetValue(ExtLua.CFunGroupLua.Instance.mListFun[i].m_default.Name, "");
                         }
 
