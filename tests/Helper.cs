@@ -54,11 +54,11 @@ namespace ExtLua.Tests
         }
 
         /// <summary>
-        /// Pumps the UI until the condition holds or five seconds pass.
+        /// Pumps the UI until the condition holds or the seconds pass.
         /// </summary>
-        public static bool fnWait(Func<bool> cond)
+        public static bool fnWait(Func<bool> cond, double dSeconds = 5)
         {
-            DateTime end = DateTime.Now.AddSeconds(5);
+            DateTime end = DateTime.Now.AddSeconds(dSeconds);
             while (!cond())
             {
                 if (DateTime.Now > end)
