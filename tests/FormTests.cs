@@ -55,6 +55,7 @@ namespace ExtLua.Tests
             CHost host = new CHost(fnProject("function main() return true end"));
             CFormLua form = (CFormLua)host.mlForms[0];
             form.fnShow(true);
+            Assert.Equal(16, form.Icon.Width);
             Assert.Contains(fnField<ListView>(form, "mlvCallFun").Items.Cast<ListViewItem>(), i => i.Text == "LC.fnDebug" && i.SubItems[2].Text == "在调试窗口输出信息");
             CTreeList tl = fnField<CTreeList>(form, "mtlLua");
             tl.fnMenuClick(fnCell(tl, ""), "新建(&N)");
@@ -99,6 +100,7 @@ namespace ExtLua.Tests
             CHost host = new CHost(fnProject("function main() return true end"));
             CFormLuaTask form = (CFormLuaTask)host.mlForms[1];
             form.fnShow(true);
+            Assert.Equal(6, fnField<ImageList>(form, "ilTask").Images.Count);
             TreeView tv = fnField<TreeView>(form, "tvTaskConfig");
             fnMenu(form, "menuCreateTask_Click");
             CLuaTask task = CMgrLuaTask.Instance.mlLuaTask.Single();
