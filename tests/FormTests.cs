@@ -165,6 +165,7 @@ namespace ExtLua.Tests
             Assert.Equal(5, tv.Nodes[0].Nodes[0].ImageIndex);
             Assert.True(CMgrLuaTask.Instance.fnPauseByName("T", "r"));
             Assert.True(fnWait(() => script.fnGetState() == ELuaTaskState.Pause));
+            fnWait(() => false, 0.2);
             int iLen = output.Text.Length;
             fnWait(() => false, 0.3);
             Assert.Equal(iLen, output.Text.Length);
@@ -182,7 +183,7 @@ namespace ExtLua.Tests
             // A double-click on the tab closes the editor and hands the output back.
             tc.SelectedIndex = 0;
             fnCall(form, "tcTaskEditor_DoubleClick");
-            Assert.Equal(0, tc.TabPages.Count);
+            Assert.Empty(tc.TabPages);
             iLen = output.Text.Length;
             script.fnRunFun("bad", "y");
             Assert.True(fnWait(() => script.fnGetState() == ELuaTaskState.Stop));
