@@ -23,14 +23,11 @@ namespace LuaInterface
     }
 
     /// <summary>
-    /// Hook masks for lua_sethook.
+    /// The line mask of lua_sethook.
     /// </summary>
     public class LuaHook
     {
-        public const int MASKCALL = 1;
-        public const int MASKRET = 2;
         public const int MASKLINE = 4;
-        public const int MASKCOUNT = 8;
     }
 
     /// <summary>
