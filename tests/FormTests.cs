@@ -177,7 +177,16 @@ namespace ExtLua.Tests
             fnCall(form, "fnFlushUi");
             Assert.Equal(2, tv.Nodes[0].Nodes[0].ImageIndex);
 
-            script.fnRunFun("bad", "x");
+            // In a widened window, the function and its arguments are typed into the boxes where a click
+            // beside 函数 and 参数 lands.
+            form.Width = 1200;
+            ToolStrip ts = ui.Controls.OfType<ToolStrip>().Single();
+            foreach (string[] box in new[] { new[] { "函数", "bad" }, new[] { "参数", "x,y" } })
+            {
+                ToolStripItem label = ts.Items.Cast<ToolStripItem>().Single(i => i.Text == box[0]);
+                Assert.IsType<ToolStripTextBox>(ts.GetItemAt(label.Bounds.Right + 5, label.Bounds.Top + label.Height / 2)).Text = box[1];
+            }
+            ts.Items.Cast<ToolStripItem>().Single(i => i.Text == "运行函数").PerformClick();
             Assert.True(fnWait(() => output.Text.Contains("bad x") && output.Text.EndsWith("运行结束")));
 
             // A double-click on the tab closes the editor and hands the output back.

@@ -3,6 +3,7 @@ using LuaInterface;
 using ScintillaNET;
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace ExtLua
@@ -51,6 +52,9 @@ namespace ExtLua
             tsTool.Items.Add("继续", null, (s, e) => CMgrLuaTask.Instance.fnResumeByName(mTask.Name, mScript.Name));
             tsTool.Items.Add("停止", null, (s, e) => CMgrLuaTask.Instance.fnStopByName(mTask.Name, mScript.Name));
             tsTool.Items.Add(new ToolStripSeparator());
+            // Under Mono an empty ToolStripTextBox is laid out at width 0; the hosted box keeps its width.
+            mtbFun.TextBox.MinimumSize = new Size(100, 0);
+            mtbArgs.TextBox.MinimumSize = new Size(100, 0);
             tsTool.Items.Add(new ToolStripLabel("函数"));
             tsTool.Items.Add(mtbFun);
             tsTool.Items.Add(new ToolStripLabel("参数"));
