@@ -40,6 +40,15 @@ namespace ExtLua.Tests
             lOut = new List<string> { s, s + s };
             return true;
         }
+        public bool fnTrim(string s, out string sOut)
+        {
+            sOut = s.Trim();
+            return true;
+        }
+        public Dictionary<string, object> fnNone()
+        {
+            return new Dictionary<string, object> { { "k", null }, { "n", "1" } };
+        }
     }
 
     public class TTCall : IScriptCall
@@ -85,12 +94,15 @@ namespace ExtLua.Tests
             var lOut = fnMain(lua, @"function main()
                 local l = TT.fnSplit('a,b,c')
                 local t = TT.fnFlip({{'1','2'},{'3','4'}})
-                local d = TT.fnEcho({k='v', sub={x='1'}, 'p'})
+                local d = TT.fnEcho({k='v', sub={x='1'}, 'p', b=true})
                 local ok, o = TT.fnOut('z')
-                return true, #l .. l[3], t[2][1], d.k .. d.sub.x .. d[1], tostring(ok) .. o[2], TT.fnLen({'x','y'})
-              end", new List<string>(), 5, out bool bRet, out string sError);
+                local ok2, s = TT.fnTrim(' q ')
+                local e = TT.fnNone()
+                return true, #l .. l[3], t[2][1], d.k .. d.sub.x .. d[1] .. d.b, tostring(ok) .. o[2], TT.fnLen({'x','y'}),
+                  tostring(ok2) .. s, tostring(e.k) .. e.n
+              end", new List<string>(), 7, out bool bRet, out string sError);
             Assert.True(bRet, sError);
-            Assert.Equal(new List<string> { "3c", "4", "v1p", "truezz", "2.0" }, lOut);
+            Assert.Equal(new List<string> { "3c", "4", "v1pTrue", "truezz", "2.0", "trueq", "nil1" }, lOut);
             Assert.Contains("\"k\":\"v\"", tt.msLast);
             lua.fnRelease();
         }
@@ -106,6 +118,9 @@ namespace ExtLua.Tests
             Assert.False(bRet);
             Assert.Contains("失败", lua.msLassError);
             Assert.Contains("失败", sShown);
+            // A function run on its own tells whether it ran.
+            Assert.True(lua.fnCallFunc("print", new List<string> { "x" }));
+            Assert.False(lua.fnCallFunc("main", new List<string>()));
             lua.fnRelease();
         }
 
@@ -135,10 +150,12 @@ namespace ExtLua.Tests
                 lines.Add(iLine);
                 foreach (var d in l) locals.Add(string.Join(" ", d.fnToString()));
             });
-            fnMain(lua, "function main(a)\nlocal n = 41\nn = n + 1\nreturn true\nend", new List<string> { "x" }, 0, out bool bRet, out string sError);
+            fnMain(lua, "function main(a)\nlocal n = 41\nn = n + 1\nlocal c = {}\nc.__index = c\nreturn true\nend", new List<string> { "x" }, 0, out bool bRet, out string sError);
             Assert.True(bRet);
-            Assert.Equal(new List<int> { 2, 3, 4 }, lines.GetRange(lines.Count - 3, 3));
+            Assert.Equal(new List<int> { 2, 3, 4, 5, 6 }, lines.GetRange(lines.Count - 5, 5));
             Assert.Contains("n LUA_TNUMBER 41", locals);
+            // A table that holds itself is shown once, its own entry by type.
+            Assert.Contains("c LUA_TTABLE [\"__index=\",\"LUA_TTABLE\"]", locals);
             Assert.Contains("a LUA_TSTRING x", locals);
             lua.fnRelease();
         }

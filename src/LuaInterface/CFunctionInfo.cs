@@ -130,6 +130,7 @@ namespace LuaInterface
             object obj = mFunInfo.Invoke(mObject, oArry);
             if (mFunInfo.ReturnType == typeof(void))
             {
+                LuaDLL.lua_pushnil(Lua);
             }
             else if (obj == null)
             {
@@ -140,16 +141,15 @@ namespace LuaInterface
                 fnReturnValue(Lua, mFunInfo.ReturnType, obj);
             }
 
-            // The count starts at 1 for the return value, even for void methods or when nothing
-            // was pushed. Each Out parameter adds one more, because it is pushed after the return
-            // value.
+            // The count starts at 1 for the return value, which is nil for void methods. Each Out
+            // parameter adds one more, because it is pushed after the return value.
             int iNum = 1;
             for (int i = 0; i < infos.Length; i++)
             {
                 if (infos[i].Attributes == ParameterAttributes.Out)
                 {
                     iNum++;
-                    fnReturnValue(Lua, infos[i].ParameterType, oArry[i]);
+                    fnReturnValue(Lua, infos[i].ParameterType.GetElementType(), oArry[i]);
                 }
             }
 
@@ -157,8 +157,8 @@ namespace LuaInterface
         }
         /// <summary>
         /// Pushes obj as the Lua value matching type. A name ending in "&amp;" covers by-ref Out
-        /// parameters. An unmatched type pushes nothing, which leaves fewer values on the stack
-        /// than fnLuaCall counts.
+        /// parameters. An unmatched type pushes nil, so the stack holds as many values as
+        /// fnLuaCall counts.
         /// </summary>
         protected void fnReturnValue(IntPtr Lua, Type type, object obj)
         {
@@ -218,6 +218,10 @@ namespace LuaInterface
             {
                 Dictionary<string, object> dic = (Dictionary<string, object>)obj;
                 fnPutTableValue(Lua, dic);
+            }
+            else
+            {
+                LuaDLL.lua_pushnil(Lua);
             }
         }
         public string fnGroup()
@@ -286,7 +290,7 @@ namespace LuaInterface
                             sKey = out_index.ToString();
                             out_index++;
                         }
-                        if (iValue == LuaTypes.LUA_TTABLE)
+                        if (iValue == LuaTypes.LUA_TTABLE || iValue == LuaTypes.LUA_TBOOLEAN || iValue == LuaTypes.LUA_TFUNCTION)
                         {//递归
                             object obj = fnGetTableValue(L);
 
@@ -326,13 +330,13 @@ namespace LuaInterface
             {
                 //iIndex遍历没变化,第N次以上是数组插入
 
-                if (fnIsNumber(pair.Key) && pair.Value.GetType() == typeof(string))
+                if (fnIsNumber(pair.Key) && pair.Value is string)
                 {    //数字，内容是字符串,value存放数组，数字key本无数义
-                    LuaDLL.lua_pushnumber(L, iIndex);
+                    LuaDLL.lua_pushnumber(L, iIndex++);
                     LuaDLL.lua_pushstring(L, pair.Value.ToString());
                     LuaDLL.lua_settable(L, -3);
                 }
-                else if (!fnIsNumber(pair.Key) && pair.Value.GetType() == typeof(string))
+                else if (!fnIsNumber(pair.Key) && pair.Value is string)
                 {    //字符，内容是字符串，本体
                     LuaDLL.lua_pushstring(L, pair.Key);
                     LuaDLL.lua_pushstring(L, pair.Value.ToString());
@@ -340,23 +344,21 @@ namespace LuaInterface
 
                     LuaDLL.lua_settable(L, -3);
                 }
-                else if (fnIsNumber(pair.Key) && pair.Value.GetType() == typeof(Dictionary<string, object>))
+                else if (fnIsNumber(pair.Key) && pair.Value is Dictionary<string, object>)
                 {  //数字，内容是字典，value存放数组，数字key本无数义，要小心数组相连时，iIndex的关系
-                    LuaDLL.lua_pushnumber(L, iIndex);
+                    LuaDLL.lua_pushnumber(L, iIndex++);
                     fnPutTableValue(L, (Dictionary<string, object>)pair.Value);
                     
 
                     LuaDLL.lua_settable(L, -3);
                 }
-                else if (!fnIsNumber(pair.Key) && pair.Value.GetType() == typeof(Dictionary<string, object>))
+                else if (!fnIsNumber(pair.Key) && pair.Value is Dictionary<string, object>)
                 {
                     LuaDLL.lua_pushstring(L, pair.Key);
                     fnPutTableValue(L, (Dictionary<string, object>)pair.Value);
                 
                     LuaDLL.lua_settable(L, -3);
                 }
-
-                iIndex++;
             }
         }
         protected bool fnIsNumber(string sValue)

@@ -61,6 +61,10 @@ namespace LuaInterface
 
         private List<CFunctionInfo> mLInfo = new List<CFunctionInfo>();
         /// <summary>
+        /// The tables fnGetDebugValue is in the middle of converting, each inside the one before.
+        /// </summary>
+        private HashSet<IntPtr> mSetTable = new HashSet<IntPtr>();
+        /// <summary>
         /// 最近一次的lua 报错串
         /// </summary>
         public string msLassError = "";
@@ -159,8 +163,9 @@ namespace LuaInterface
 
             if (iError != 0)
             {
-                // The error message is left on the stack and is not popped.
+                // The error message is read and then popped.
                 string sErr = LuaDLL.lua_tostring(mLua, -1);
+                LuaDLL.lua_pop(mLua, 1);
                 return sErr;
             }
             else
@@ -190,10 +195,11 @@ namespace LuaInterface
                     LuaDLL.lua_pushstring(mLua, lInput[i]);
 
                 }
-                // On failure the error object stays on the stack and false is returned.
+                // On failure the error object is read and popped, and false is returned.
                 if (LuaDLL.lua_pcallk(mLua, lInput.Count, lOutput.Count + 1, 0, IntPtr.Zero, IntPtr.Zero) != 0)
                 {
                     msLassError = LuaDLL.lua_tostring(mLua, -1);
+                    LuaDLL.lua_pop(mLua, 1);
                     CLog.fnError(msLassError);
                     fnShowError(msLassError);
                     return false;
@@ -226,8 +232,8 @@ namespace LuaInterface
             bool bRes = false;
             try
             {
-                // Runs a global function with string arguments and discards its results. As
-                // written it never returns true.
+                // Runs a global function with string arguments and discards its results; true
+                // when the call succeeds.
                 LuaDLL.lua_getglobal(mLua, sFunName);
                 for (int i = 0; i < lInput.Count; i++)
                 {
@@ -236,10 +242,12 @@ namespace LuaInterface
                 if (LuaDLL.lua_pcallk(mLua, lInput.Count, 0, 0, IntPtr.Zero, IntPtr.Zero) != 0)
                 {
                     msLassError = LuaDLL.lua_tostring(mLua, -1);
+                    LuaDLL.lua_pop(mLua, 1);
                     CLog.fnError(msLassError);
                     fnShowError(msLassError);
                     return false;
                 }
+                bRes = true;
 
 
 
@@ -360,7 +368,6 @@ namespace LuaInterface
             // With no active function, the list comes back empty.
             if (LuaDLL.lua_getstack(mLua, 0, ref Debug) == 0)
             {
-                LuaDLL.lua_pushnil(mLua);
                 return l;
             }
             int iLevel = 1;
@@ -391,9 +398,9 @@ namespace LuaInterface
             return l;
         }
         /// <summary>
-        /// Converts the value on top of the stack and pops it, except for nil, which is left on the
-        /// stack. Tables become a flat list in which string keys appear as "key=" entries placed
-        /// before their values.
+        /// Converts the value on top of the stack and pops it. Tables become a flat list in which
+        /// string keys appear as "key=" entries placed before their values; a table met again
+        /// inside itself is given by its type name.
         /// </summary>
         protected object fnGetDebugValue(IntPtr L)
         {
@@ -412,6 +419,7 @@ namespace LuaInterface
                     break;
                 case LuaTypes.LUA_TNIL:
                     value = "nil";
+                    LuaDLL.lua_pop(L, 1);
                     break;
                 case LuaTypes.LUA_TNUMBER:
                     value = LuaDLL.lua_tostring(L, -1);
@@ -422,13 +430,20 @@ namespace LuaInterface
                     LuaDLL.lua_pop(L, 1);
                     break;
                 case LuaTypes.LUA_TTABLE:
+                    IntPtr pTable = LuaDLL.lua_topointer(L, -1);
+                    if (!mSetTable.Add(pTable))
+                    {
+                        value = iType.ToString();
+                        LuaDLL.lua_pop(L, 1);
+                        break;
+                    }
                     int t = LuaDLL.lua_gettop(L);
                     LuaDLL.lua_pushnil(L);
                     List<object> l = new List<object>();
                     value = l;
 
                     // lua_next leaves the key and value; fnGetDebugValue pops the value and keeps
-                    // the key for the next step, unless that value is nil.
+                    // the key for the next step.
                     while (LuaDLL.lua_next(L, -2) != 0)
                     {
 
@@ -445,6 +460,7 @@ namespace LuaInterface
                     }
                     // Pops the table itself once the iteration is done.
                     LuaDLL.lua_pop(L, 1);
+                    mSetTable.Remove(pTable);
 
 
 

@@ -105,6 +105,8 @@ namespace LuaInterface
         [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr lua_tocfunction(IntPtr L, int idx);
         [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl)]
+        public static extern IntPtr lua_topointer(IntPtr L, int idx);
+        [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl)]
         public static extern void luaL_traceback(IntPtr L, IntPtr L1, IntPtr msg, int level);
         [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl)]
         public static extern int lua_getstack(IntPtr L, int level, ref lua_Debug ar);
