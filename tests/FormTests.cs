@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using TorvaNor;
 using Xunit;
@@ -163,6 +164,12 @@ namespace ExtLua.Tests
             Assert.True(fnWait(() => fnField<TextBox>(ui, "mtbVar").Text.Contains("i LUA_TNUMBER")));
             fnCall(form, "fnFlushUi");
             Assert.Equal(5, tv.Nodes[0].Nodes[0].ImageIndex);
+            // Running the script, or one of its functions, while it runs leaves the run alone.
+            Assert.True(CMgrLuaTask.Instance.fnRunByName("T", "r"));
+            Assert.True(script.fnRunFun("bad", "z"));
+            Assert.True(fnWait(() => output.Text.Contains("tick 4")));
+            Assert.Single(Regex.Matches(output.Text, "tick 1\r\n").Cast<Match>());
+            Assert.DoesNotContain("bad z", output.Text);
             Assert.True(CMgrLuaTask.Instance.fnPauseByName("T", "r"));
             Assert.True(fnWait(() => script.fnGetState() == ELuaTaskState.Pause));
             fnWait(() => false, 0.2);

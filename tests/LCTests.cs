@@ -82,9 +82,11 @@ namespace ExtLua.Tests
                 local a = LC.fnExecute('Lua', 'none', {})
                 local b = LC.fnExecute('Lua', 'G.s', {'1', '2', '3'})
                 local c, outs = LC.fnExecute('Lua', 'G.s', {'#A.B'})
-                return true, tostring(a) .. tostring(b) .. tostring(c), outs[2]
+                local d, outs2 = LC.fnExecute('Lua', 'G.s', {})
+                return true, tostring(a) .. tostring(b) .. tostring(c), outs[2] .. '|' .. outs2[2]
               end", 2);
-            Assert.Equal(new List<string> { "falsefalsetrue", "b0" }, r);
+            // An input left out of the second call keeps its declared default.
+            Assert.Equal(new List<string> { "falsefalsetrue", "b0|" }, r);
         }
 
         [Fact]

@@ -146,6 +146,9 @@ namespace ExtLua.Tests
                 }
                 else
                 {
+                    // A stop of another script leaves this one running.
+                    stop.fnExecute(new List<CCfgBase> { new CCfgBase("LuaName", "G.x") });
+                    Assert.False(run.Join(200));
                     stop.fnExecute(new List<CCfgBase> { new CCfgBase("LuaName", "G.s") });
                 }
                 Assert.True(run.Join(5000));

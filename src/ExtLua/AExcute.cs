@@ -21,6 +21,10 @@ namespace ExtLua
         public string mstrKeywords = "";
         public Dictionary<string, CLuaMethodTips> mdKeywords = new Dictionary<string, CLuaMethodTips>();
         public string mLastError = "";
+        /// <summary>
+        /// The script a platform function runs here, as CFunGroupLua.fnGetExecute was given it.
+        /// </summary>
+        public string msName = "";
         private int miRegCount = 0;
         public CExcuteLUA()
         {

@@ -74,7 +74,9 @@ namespace ExtLua
                 foreach (CUiLua ui in this.mListUiLua)
                 {
                     this.fnRemoveChild(ui);
+                    ui.Parent.Dispose();
                 }
+                this.mListUiLua.Clear();
                 this.mtcLua.TabPages.Clear();
             }
         }

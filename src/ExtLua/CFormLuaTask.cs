@@ -82,6 +82,13 @@ namespace ExtLua
                 // first show anyway.
                 if (CMgrLuaTask.Instance != null && IsHandleCreated)
                 {
+                    // The old project's editors are released with their pages.
+                    foreach (CUiLuaTask ui in mListUiLuaTask)
+                    {
+                        fnRemoveChild(ui);
+                        ui.Parent.Dispose();
+                    }
+                    mListUiLuaTask.Clear();
                     tcTaskEditor.TabPages.Clear();
                     tvTaskConfig.Nodes.Clear();
                     foreach (CLuaTask luaTask in CMgrLuaTask.Instance.mlLuaTask)
@@ -395,6 +402,7 @@ namespace ExtLua
                 uiLuaTask.fnShow(false);
                 mListUiLuaTask.Remove(uiLuaTask);
                 tcTaskEditor.TabPages.Remove(tcTaskEditor.SelectedTab);
+                uiLuaTask.Parent.Dispose();
             }
         }
     }

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -58,16 +59,14 @@ namespace ExtLua
         /// </summary>
         protected void fnThreadRunning()
         {
+            // The new executor takes the old one's place in one step, so the UI thread never
+            // finds none.
             if (null != mExecute)
             {
                 CMgrLuaTask.Instance.fnRemoveChild(mExecute);
-                mExecute = null;
             }
-            if (null == mExecute)
-            {
-                mExecute = new CExcuteLUA();
-                CMgrLuaTask.Instance.fnAddChild(mExecute);
-            }
+            mExecute = new CExcuteLUA();
+            CMgrLuaTask.Instance.fnAddChild(mExecute);
             // Debug hooks are applied to the new executor since the old one was dropped.
             mExecute.fnSetDebug(mpDebugCallBack);
             (mExecute.mLuaCalled as LC).mtbDebug = mTbShow;   
@@ -223,9 +222,9 @@ namespace ExtLua
             string strScript = fnGetContent();
             List<string> listRet = new List<string>();
             List<string> listArgs = new List<string>();
-            // sFun goes into the pattern unescaped, and the first match may be a function whose
-            // name merely ends with sFun.
-            var retInfo = CRegex.fnSearch(strScript, @"function.+?" + sFun + @"\((.*?)\)");
+            // The whole name is matched, so a function whose name merely ends with sFun is passed
+            // over.
+            var retInfo = CRegex.fnSearch(strScript, @"function\s+" + Regex.Escape(sFun) + @"\s*\((.*?)\)");
             if (retInfo.Count >= 2)
             {
                 var args = CRegex.fnGrep(retInfo[1].Replace(" ", ""), @"[^,\s]+");

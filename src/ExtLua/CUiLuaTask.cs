@@ -67,6 +67,7 @@ namespace ExtLua
             mtState.Interval = 500;
             mtState.Tick += (s, e) => mlbState.Text = "状态:" + CMgrLuaTask.Instance.fnGetTaskState(mTask.Name, mScript.Name);
             mtState.Start();
+            Disposed += (s, e) => mtState.Dispose();
             fnShow(true);
         }
 

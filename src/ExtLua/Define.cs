@@ -94,6 +94,7 @@ namespace ExtLua
             lock (this)
             {
                 CExcuteLUA called = new CExcuteLUA();
+                called.msName = sName;
                 mdExecuteLua.Add(called);
                 return called;
             }
@@ -115,9 +116,15 @@ namespace ExtLua
         /// </summary>
         public void fnSetExecuteStop(string sName)
         {
-            foreach (CExcuteLUA k in mdExecuteLua)
+            lock (this)
             {
-                k.mLuaCalled.mbStop = true;
+                foreach (CExcuteLUA k in mdExecuteLua)
+                {
+                    if (k.msName == sName)
+                    {
+                        k.mLuaCalled.mbStop = true;
+                    }
+                }
             }
         }
     }

@@ -22,8 +22,8 @@ namespace ExtLua
         private TextBox __mtbDebug = null;
         private static object mLockAddChild = new object();
         /// <summary>
-        /// Static, so temporary values are shared by every script and task in the process and are
-        /// not locked.
+        /// Static, so temporary values are shared by every script and task in the process; each
+        /// use locks it.
         /// </summary>
         private static Dictionary<string, Dictionary<string, string>> mdMemery = new Dictionary<string, Dictionary<string, string>>();
 
@@ -230,11 +230,14 @@ namespace ExtLua
         [Descript("获取临时变量值")]
         public string fnGetMem(string Group, string Key, string sDefault)
         {
-            if (mdMemery.ContainsKey(Group))
+            lock (mdMemery)
             {
-                if (mdMemery[Group].ContainsKey(Key))
+                if (mdMemery.ContainsKey(Group))
                 {
-                    return mdMemery[Group][Key];
+                    if (mdMemery[Group].ContainsKey(Key))
+                    {
+                        return mdMemery[Group][Key];
+                    }
                 }
             }
             return sDefault;
@@ -244,18 +247,21 @@ namespace ExtLua
         public void fnSetMem(string group, string key, string sValue)
         {
             // Creates the group on first use; an existing key is overwritten.
-            if (!mdMemery.ContainsKey(group))
+            lock (mdMemery)
             {
-                mdMemery.Add(group, new Dictionary<string, string>());
+                if (!mdMemery.ContainsKey(group))
+                {
+                    mdMemery.Add(group, new Dictionary<string, string>());
      
-            }
-            if (!mdMemery[group].ContainsKey(key))
-            {
-                mdMemery[group].Add(key, sValue);
-            }
-            else
-            {
-                mdMemery[group][key] = sValue;
+                }
+                if (!mdMemery[group].ContainsKey(key))
+                {
+                    mdMemery[group].Add(key, sValue);
+                }
+                else
+                {
+                    mdMemery[group][key] = sValue;
+                }
             }
         }
 
@@ -399,7 +405,7 @@ namespace ExtLua
 
             for (int i = 0; i < fun.m_default.SubNodes.Count; i++)
             {
-                listParam.Add(fun.m_default.SubNodes[i]);
+                listParam.Add(new CCfgBase(fun.m_default.SubNodes[i]));
             }
             // More inputs than the function declares is a failure; fewer leaves the rest at their
             // defaults.
@@ -411,8 +417,8 @@ namespace ExtLua
             {
                 for (int i = 0; i < inParamter.Count; i++)
                 {
-                    // This writes into the function's own default nodes, so the given values
-                    // persist on that shared instance.
+                    // This writes into copies of the function's default nodes, so the shared
+                    // instance keeps its defaults.
                     listParam[i].Value = inParamter[i];
                 }
             }
@@ -423,14 +429,21 @@ namespace ExtLua
             {
                 this.fnAddChild(fun);
             }
-            bool bRet = fun.fnExecute(listParam);
-            for (int i = 0; i < listParam.Count; i++)
+            bool bRet = false;
+            try
             {
-                outParams.Add(listParam[i].Value);
+                bRet = fun.fnExecute(listParam);
+                for (int i = 0; i < listParam.Count; i++)
+                {
+                    outParams.Add(listParam[i].Value);
+                }
             }
-            lock (mLockAddChild)
+            finally
             {
-                this.fnRemoveChild(fun);
+                lock (mLockAddChild)
+                {
+                    this.fnRemoveChild(fun);
+                }
             }
             return bRet;
         }
