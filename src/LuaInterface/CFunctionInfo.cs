@@ -156,9 +156,9 @@ namespace LuaInterface
             return iNum;
         }
         /// <summary>
-        /// Pushes obj as the Lua value matching type. A name ending in "&amp;" covers by-ref Out
-        /// parameters. An unmatched type pushes nil, so the stack holds as many values as
-        /// fnLuaCall counts.
+        /// Pushes obj as the Lua value matching type; fnLuaCall passes an Out parameter's element
+        /// type. An unmatched type pushes nil, so the stack holds as many values as fnLuaCall
+        /// counts.
         /// </summary>
         protected void fnReturnValue(IntPtr Lua, Type type, object obj)
         {
@@ -182,7 +182,7 @@ namespace LuaInterface
             {
                 LuaDLL.lua_pushnumber(Lua, (Int64)obj);
             }
-            else if (type.FullName == typeof(List<string>).FullName + "&" || type == typeof(List<string>))
+            else if (type == typeof(List<string>))
             {
                 List<string> l = (List<string>)obj;
                 LuaDLL.lua_newtable(Lua);
@@ -196,7 +196,7 @@ namespace LuaInterface
                 }
 
             }
-            else if (type.FullName == typeof(List<List<string>>).FullName + "&" || type == typeof(List<List<string>>))
+            else if (type == typeof(List<List<string>>))
             {
                 List<List<string>> l = (List<List<string>>)obj;
                 LuaDLL.lua_newtable(Lua);
@@ -214,7 +214,7 @@ namespace LuaInterface
                     LuaDLL.lua_settable(Lua, -3);
                 }
             }
-            else if (type == typeof(Dictionary<string, object>) || type.FullName == typeof(Dictionary<string, object>).FullName + "&")
+            else if (type == typeof(Dictionary<string, object>))
             {
                 Dictionary<string, object> dic = (Dictionary<string, object>)obj;
                 fnPutTableValue(Lua, dic);
