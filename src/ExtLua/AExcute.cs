@@ -212,7 +212,7 @@ namespace ExtLua
 
                 // The call result is not passed on; only mLastError tells the caller about load or
                 // exception failures.
-                bool v = mLua.fnCallFunc(sFunName, vecInput);
+                mLua.fnCallFunc(sFunName, vecInput);
             }
             catch (Exception exp)
             {

@@ -94,7 +94,7 @@ namespace ExtLua
             {
                 // Rebinds the tree and drops the old project's editor tabs; the message still goes
                 // on to the base form.
-                if ((CCfgBase)null != CMgrLua.Instance.m_cfgRun)
+                if (null != CMgrLua.Instance.m_cfgRun)
                 {
                     this.mtlLua.fnSetCfg(CMgrLua.Instance.m_cfgRun);
                     this.fnInitUiLua();
@@ -122,7 +122,7 @@ namespace ExtLua
                 return;
             }
             CCfgBase cc = cell.mpCurCfg;
-            if ((CCfgBase)null == cc)
+            if (null == cc)
             {
                 return;
             }

@@ -48,8 +48,7 @@ namespace ExtLua
         }
         public override IFun fnCopy()
         {
-            IFun sfun = (IFun)new CFunCallTaskFun();
-            return sfun;
+            return new CFunCallTaskFun();
         }
     }
 }

@@ -17,7 +17,6 @@ namespace ExtLua
         }
         public override bool fnExecute(List<CCfgBase> listParam)
         {
-            List<string> args = new List<string>();
             // Exactly two dot-separated parts are required, otherwise the call fails.
             List<string> taskInfo = CRegex.fnGrep(listParam[0].Value, @"[^\.]+");
             if (taskInfo.Count != 2)
@@ -30,8 +29,7 @@ namespace ExtLua
 
         public override IFun fnCopy()
         {
-            IFun sfun = (IFun)new CFunRunTask();
-            return sfun;
+            return new CFunRunTask();
         }
     }
 }

@@ -202,7 +202,6 @@ namespace ExtLua
         public List<string> fnGetScriptFunNames()
         {
             string strScript = fnGetContent();
-            List<string> listRet = new List<string>();
             List<string> listFunRret = new List<string>();
             // Text scan, not a parse: "function" inside comments or strings also matches.
             List<string> listFunLine = CRegex.fnGrep(strScript, @"function.+?\((.*?)\)");
@@ -220,7 +219,6 @@ namespace ExtLua
         public List<string> fnGetFunArgs(string sFun)
         {
             string strScript = fnGetContent();
-            List<string> listRet = new List<string>();
             List<string> listArgs = new List<string>();
             // The whole name is matched, so a function whose name merely ends with sFun is passed
             // over.

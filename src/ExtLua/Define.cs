@@ -73,11 +73,10 @@ namespace ExtLua
             mdScript.Add(sName, CConvent.fnDecompress(CConvent.fnFromBase64(cfg.Descript)));
             for (int i = 0; i < cfg.SubNodes.Count; i++)
             {
-                string sType = "Var_MenuTypeVar";
                 // Each sub-node becomes one parameter. Its Descript holds the node name, which
                 // fnExecute later compares with the input and output markers.
                 fun.m_default.fnSetValue(cfg.SubNodes[i].Value, "").
-                                          fnSetValueEditor(ELEditType.HandMenu, sType).Descript=cfg.SubNodes[i].Name;
+                                          fnSetValueEditor(ELEditType.HandMenu, "Var_MenuTypeVar").Descript=cfg.SubNodes[i].Name;
             }
 
             return fun;
@@ -212,8 +211,7 @@ namespace ExtLua
 
         public override IFun fnCopy()
         {
-            IFun fun = new CFunLuaStop();
-            return fun;
+            return new CFunLuaStop();
         }
     }
 }

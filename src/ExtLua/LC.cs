@@ -14,12 +14,7 @@ namespace ExtLua
     /// </summary>
     public class LC : IScriptCall
     {
-        public TextBox mtbDebug
-        {
-            get { return __mtbDebug; }
-            set { __mtbDebug = value; }
-        }
-        private TextBox __mtbDebug = null;
+        public TextBox mtbDebug { get; set; }
         private static object mLockAddChild = new object();
         /// <summary>
         /// Static, so temporary values are shared by every script and task in the process; each
@@ -295,8 +290,7 @@ namespace ExtLua
         [Descript("Json格式的字符串转换成二维数据")]
         public List<List<string>> fnJsonToTable(string sJson)
         {
-            var value = JsonConvert.DeserializeObject<List<List<string>>>(sJson);
-            return value;
+            return JsonConvert.DeserializeObject<List<List<string>>>(sJson);
         }
 
         [Descript("多语言的字符串转换,会根据当前所选择的语言类型,返回相应的字段")]

@@ -43,30 +43,25 @@ namespace LuaInterface
             {
                 if (infos[i].ParameterType == typeof(String))
                 {
-                    string s = LuaDLL.lua_tostring(Lua, i + 1);
-                    oArry[i] = s;
+                    oArry[i] = LuaDLL.lua_tostring(Lua, i + 1);
                 }
                 else if (infos[i].ParameterType == typeof(System.Double))
                 {
-                    double lValue = LuaDLL.lua_tonumberx(Lua, i + 1, IntPtr.Zero);
-                    oArry[i] = lValue;
+                    oArry[i] = LuaDLL.lua_tonumberx(Lua, i + 1, IntPtr.Zero);
                 }
                 else if (infos[i].ParameterType == typeof(int))
                 {
 
                     // The number is truncated toward zero, so 2.9 becomes 2.
-                    int lValue = (int)LuaDLL.lua_tonumberx(Lua, i + 1, IntPtr.Zero);
-                    oArry[i] = lValue;
+                    oArry[i] = (int)LuaDLL.lua_tonumberx(Lua, i + 1, IntPtr.Zero);
                 }
                 else if (infos[i].ParameterType == typeof(Int64))
                 {
-                    Int64 lValue = (Int64)LuaDLL.lua_tonumberx(Lua, i + 1, IntPtr.Zero);
-                    oArry[i] = lValue;
+                    oArry[i] = (Int64)LuaDLL.lua_tonumberx(Lua, i + 1, IntPtr.Zero);
                 }
                 else if (infos[i].ParameterType == typeof(bool))
                 {
-                    bool bValue = LuaDLL.lua_toboolean(Lua, i + 1);
-                    oArry[i] = bValue;
+                    oArry[i] = LuaDLL.lua_toboolean(Lua, i + 1);
                 }
                 else if (infos[i].ParameterType == typeof(List<string>))
                 {
@@ -119,8 +114,7 @@ namespace LuaInterface
                 else if (infos[i].ParameterType == typeof(Dictionary<string, object>))
                 {
                     //字典
-                    object value = fnGetTableValue(Lua);
-                    oArry[i] = value;
+                    oArry[i] = fnGetTableValue(Lua);
                 }
                 else if (infos[i].Attributes == ParameterAttributes.Out)
                 {

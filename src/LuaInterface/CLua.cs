@@ -128,7 +128,6 @@ namespace LuaInterface
         {
             lock (mLockFun)
             {
-                int n = 0;
                 MethodInfo[] infoArry = obj.GetType().GetMethods();
                 for (int i = 0; i < infoArry.Length; i++)
                 {
@@ -145,8 +144,7 @@ namespace LuaInterface
                 }
                 // Returns whatever fnSetFunToLua reports after all the functions above have been
                 // registered.
-                n = LuaDLL.fnSetFunToLua(mLua);
-                return n;
+                return LuaDLL.fnSetFunToLua(mLua);
             }
 
         }
@@ -214,9 +212,7 @@ namespace LuaInterface
                 // The boolean comes from just below the strings, and then all Count + 1 results
                 // are popped.
                 bRes = LuaDLL.lua_toboolean(mLua, -1 - lOutput.Count);
-                int pop = lOutput.Count + 1;
-
-                LuaDLL.lua_pop(mLua, pop);
+                LuaDLL.lua_pop(mLua, lOutput.Count + 1);
 
             }
             catch (System.Exception ex)
@@ -291,7 +287,7 @@ namespace LuaInterface
             }
             else
             {
-                int iSet = LuaDLL.lua_sethook(mLua, mLua_Hook, LuaHook.MASKLINE, 0);
+                LuaDLL.lua_sethook(mLua, mLua_Hook, LuaHook.MASKLINE, 0);
             }
         }
 
@@ -309,7 +305,6 @@ namespace LuaInterface
                     //最顶层函数
                     List<SDebugInfo> l = new List<SDebugInfo>();
                     lua_Debug Debug = new lua_Debug();
-                    IntPtr pan = IntPtr.Zero;
                     // When there is no active level, nil is pushed and the scan still goes ahead.
                     if (LuaDLL.lua_getstack(mLua, 0, ref Debug) == 0)
                     {
@@ -364,7 +359,6 @@ namespace LuaInterface
             //最顶层函数
             List<SDebugInfo> l = new List<SDebugInfo>();
             lua_Debug Debug = new lua_Debug();
-            IntPtr pan = IntPtr.Zero;
             // With no active function, the list comes back empty.
             if (LuaDLL.lua_getstack(mLua, 0, ref Debug) == 0)
             {
@@ -437,7 +431,6 @@ namespace LuaInterface
                         LuaDLL.lua_pop(L, 1);
                         break;
                     }
-                    int t = LuaDLL.lua_gettop(L);
                     LuaDLL.lua_pushnil(L);
                     List<object> l = new List<object>();
                     value = l;
