@@ -116,7 +116,7 @@ namespace ExtLua.Tests
             lua.fnSetDebug((iLine, l, s) => { if (iLine == -2) sShown = s; });
             var lOut = fnMain(lua, "function main() error('失败') end", new List<string>(), 0, out bool bRet, out string sError);
             Assert.False(bRet);
-            Assert.Contains("失败", lua.msLassError);
+            Assert.Contains("失败", lua.msLastError);
             Assert.Contains("失败", sShown);
             // A function run on its own tells whether it ran.
             Assert.True(lua.fnCallFunc("print", new List<string> { "x" }));

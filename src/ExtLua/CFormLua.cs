@@ -81,7 +81,7 @@ namespace ExtLua
             }
         }
 
-        private void CFormRegex_FormClosing(object sender, FormClosingEventArgs e)
+        private void CFormLua_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Cancelling and hiding keeps the single static Instance alive so it can be shown
             // again.
@@ -268,7 +268,7 @@ namespace ExtLua
             base.Name = "CFormLua";
             base.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "LUA";
-            base.FormClosing += new FormClosingEventHandler(this.CFormRegex_FormClosing);
+            base.FormClosing += new FormClosingEventHandler(this.CFormLua_FormClosing);
             base.Load += new EventHandler(this.CFormLua_Load);
             this.splitContainer1.Panel1.ResumeLayout(false);
             this.splitContainer1.Panel2.ResumeLayout(false);

@@ -202,7 +202,7 @@ namespace ExtLua
         public List<string> fnGetScriptFunNames()
         {
             string strScript = fnGetContent();
-            List<string> listFunRret = new List<string>();
+            List<string> listFunNames = new List<string>();
             // Text scan, not a parse: "function" inside comments or strings also matches.
             List<string> listFunLine = CRegex.fnGrep(strScript, @"function.+?\((.*?)\)");
             foreach(string sLine in listFunLine)
@@ -210,11 +210,11 @@ namespace ExtLua
                 var v = CRegex.fnSearch(sLine, @"function\s*([^\s]+?)\s*\(");
                 if (v.Count==2)
                 {
-                    listFunRret.Add(v[1]);
+                    listFunNames.Add(v[1]);
                 }
             }
 
-            return listFunRret;
+            return listFunNames;
         }
         public List<string> fnGetFunArgs(string sFun)
         {

@@ -154,12 +154,12 @@ namespace ExtLua
             // The first dot-separated segment is dropped and the rest rejoined as the script key,
             // so "Lua.Group.Script" looks up "Group.Script"; fewer than two segments means there
             // is no key and nothing runs.
-            List<string> lColor = CRegex.fnGrep(sLuaName, @"[^\.]+");
-            if (lColor.Count < 2) return;
+            List<string> lsName = CRegex.fnGrep(sLuaName, @"[^\.]+");
+            if (lsName.Count < 2) return;
             string name = "";
-            for (int i = 1; i < lColor.Count; i++)
+            for (int i = 1; i < lsName.Count; i++)
             {
-                name += lColor[i] + ".";
+                name += lsName[i] + ".";
             }
             name = name.Trim(new char[] { '.' });
             // An unknown script name is ignored silently, with no error and no log entry.
@@ -198,12 +198,12 @@ namespace ExtLua
         {
             // The name is reduced the same way as in fnCallLuaFun, keeping every segment after the
             // first as the script key.
-            List<string> lColor = CRegex.fnGrep(strLuaName, @"[^\.]+");
-            if (lColor.Count < 2) return;
+            List<string> lsName = CRegex.fnGrep(strLuaName, @"[^\.]+");
+            if (lsName.Count < 2) return;
             string name = "";
-            for(int i = 1; i < lColor.Count; i++)
+            for(int i = 1; i < lsName.Count; i++)
             {
-                name += lColor[i] + ".";
+                name += lsName[i] + ".";
             }
             name = name.Trim(new char[] { '.' });
             if (CFunGroupLua.Instance.mdScript.ContainsKey(name))

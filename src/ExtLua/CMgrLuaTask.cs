@@ -273,20 +273,20 @@ namespace ExtLua
         {
             // The path must have exactly three parts, group.script.function; any other count, or a
             // path that matches nothing, gives an empty list.
-            List<string> lColor = CRegex.fnGrep(sPath, @"[^\.]+");
-            if (lColor.Count != 3)
+            List<string> lsName = CRegex.fnGrep(sPath, @"[^\.]+");
+            if (lsName.Count != 3)
             {
                 return new List<string>();
             }
             foreach (var item in mlLuaTask)
             {
-                if (item.Name == lColor[0])
+                if (item.Name == lsName[0])
                 {
                     foreach (var sub in item.ListScript)
                     {
-                        if (sub.Name == lColor[1])
+                        if (sub.Name == lsName[1])
                         {
-                            return sub.fnGetFunArgs(lColor[2]);
+                            return sub.fnGetFunArgs(lsName[2]);
                         }
                     }
                 }

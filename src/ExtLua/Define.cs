@@ -102,11 +102,11 @@ namespace ExtLua
         /// <summary>
         /// 释放某个
         /// </summary>
-        public void fnRemoveExecute(CExcuteLUA sName)
+        public void fnRemoveExecute(CExcuteLUA execute)
         {
             lock (this)
             {
-                mdExecuteLua.Remove(sName);
+                mdExecuteLua.Remove(execute);
             }
         }
 
@@ -144,7 +144,7 @@ namespace ExtLua
             if (!CFunGroupLua.Instance.mdScript.ContainsKey(m_default.Name))
                 return false;
 
-            string sSrript = CFunGroupLua.Instance.mdScript[m_default.Name];
+            string sScript = CFunGroupLua.Instance.mdScript[m_default.Name];
             List<CCfgBase> listInput = new List<CCfgBase>();
             List<CCfgBase> listOut = new List<CCfgBase>();
          
@@ -164,7 +164,7 @@ namespace ExtLua
             // script is running.
             CExcuteLUA run = CFunGroupLua.Instance.fnGetExecute(m_default.Name);
             this.fnAddChild(run);
-            bool bRet = run.fnExecuteScript(m_default.Name, sSrript, listInput, listOut);
+            bool bRet = run.fnExecuteScript(m_default.Name, sScript, listInput, listOut);
             // The run is released first and only then removed from the tracking list.
             run.fnRelease();
             CFunGroupLua.Instance.fnRemoveExecute(run);

@@ -67,7 +67,7 @@ namespace LuaInterface
         /// <summary>
         /// 最近一次的lua 报错串
         /// </summary>
-        public string msLassError = "";
+        public string msLastError = "";
 
 
         public CLua()
@@ -196,10 +196,10 @@ namespace LuaInterface
                 // On failure the error object is read and popped, and false is returned.
                 if (LuaDLL.lua_pcallk(mLua, lInput.Count, lOutput.Count + 1, 0, IntPtr.Zero, IntPtr.Zero) != 0)
                 {
-                    msLassError = LuaDLL.lua_tostring(mLua, -1);
+                    msLastError = LuaDLL.lua_tostring(mLua, -1);
                     LuaDLL.lua_pop(mLua, 1);
-                    CLog.fnError(msLassError);
-                    fnShowError(msLassError);
+                    CLog.fnError(msLastError);
+                    fnShowError(msLastError);
                     return false;
                 }
 
@@ -217,8 +217,8 @@ namespace LuaInterface
             }
             catch (System.Exception ex)
             {
-                msLassError = CLog.fnException(ex);
-                fnShowError(msLassError);
+                msLastError = CLog.fnException(ex);
+                fnShowError(msLastError);
             }
             return bRes;
         }
@@ -237,10 +237,10 @@ namespace LuaInterface
                 }
                 if (LuaDLL.lua_pcallk(mLua, lInput.Count, 0, 0, IntPtr.Zero, IntPtr.Zero) != 0)
                 {
-                    msLassError = LuaDLL.lua_tostring(mLua, -1);
+                    msLastError = LuaDLL.lua_tostring(mLua, -1);
                     LuaDLL.lua_pop(mLua, 1);
-                    CLog.fnError(msLassError);
-                    fnShowError(msLassError);
+                    CLog.fnError(msLastError);
+                    fnShowError(msLastError);
                     return false;
                 }
                 bRes = true;
@@ -251,8 +251,8 @@ namespace LuaInterface
             }
             catch (System.Exception ex)
             {
-                msLassError = CLog.fnException(ex);
-                fnShowError(msLassError);
+                msLastError = CLog.fnException(ex);
+                fnShowError(msLastError);
 
             }
             return bRes;
@@ -347,8 +347,8 @@ namespace LuaInterface
             }
             catch (System.Exception ex)
             {
-                msLassError = CLog.fnException(ex);
-                fnShowError(msLassError);
+                msLastError = CLog.fnException(ex);
+                fnShowError(msLastError);
             }
 
         }
