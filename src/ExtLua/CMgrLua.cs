@@ -7,10 +7,10 @@ using System.Collections.Generic;
 
 namespace ExtLua
 {
-    // 6.[实现] LUA解释器
+    // LUA解释器
     public class CMgrLua : PRISATROBase.CBase
     {
-        // [调用列表] LUA调用列表
+        // LUA调用列表
         public static List<IScriptCall> ListLuaCall = new List<IScriptCall>();
 
         private CCfgBase m_cfgDefault = new CCfgBase();
@@ -66,7 +66,7 @@ namespace ExtLua
                 var cfg = (CCfgBase)obj1;
                 if (null != cfg)
                 {
-                    // [分组] 获取保存数据
+                    // 获取保存数据
                     m_cfgRun = cfg.fnGetNodeByName(LuaDefine.Lua_Define);
                     // A project saved without this plug-in's root gets a copy of the default node,
                     // so every later step has a node to work on.
@@ -83,15 +83,15 @@ namespace ExtLua
                         fnSetValueEditor(cfgNode);
                     }
 
-                    // [函数] 刷新函数定义
+                    // 刷新函数定义
                     CFunGroupLua.Instance.fnReloadInterface(m_cfgRun);
 
-                    // [调用] 调用代理事件实现
+                    // 调用代理事件实现
                     ListLuaCall.Clear();
                     ListLuaCall.Add(new LLuaTask());
                     this.fnUploadMessage("LUA_InitCalled", ListLuaCall);
 
-                    // [任务] 任务数据设置
+                    // 任务数据设置
                     CCfgBase sub = m_cfgRun.fnGetNodeByName(LuaDefine.Lua_Task);
                     // A missing task node is created with an empty value, and fnFromJson then
                     // gives an empty task list.
