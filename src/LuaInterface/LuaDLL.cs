@@ -111,7 +111,7 @@ namespace LuaInterface
         [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl)]
         public static extern int lua_getstack(IntPtr L, int level, ref lua_Debug ar);
         [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lua_getlocal")]
-        static extern IntPtr lua_getlocal_native(IntPtr L, IntPtr ar, int n);
+        static extern IntPtr lua_getlocal_native(IntPtr L, ref lua_Debug ar, int n);
         [DllImport(LUADLL, CallingConvention = CallingConvention.Cdecl, EntryPoint = "lua_sethook")]
         static extern void lua_sethook_native(IntPtr L, lua_HookNative f, int mask, int count);
 
@@ -249,16 +249,7 @@ namespace LuaInterface
         /// </summary>
         public static IntPtr lua_getlocal(IntPtr L, lua_Debug ar, int n)
         {
-            IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(lua_Debug)));
-            try
-            {
-                Marshal.StructureToPtr(ar, p, false);
-                return lua_getlocal_native(L, p, n);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(p);
-            }
+            return lua_getlocal_native(L, ref ar, n);
         }
 
         /// <summary>
